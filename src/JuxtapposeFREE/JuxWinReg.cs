@@ -9,14 +9,14 @@ namespace JuxtapposeFREE
 {
     class JuxWinReg : IDisposable
     {
-        const string RegRoot = "Software\\JuxtapposeFREE\\";
+        const string RegRoot = "Software\\JuxtapposeFREE";
         const string RegRootFULL = "HKEY_CURRENT_USER\\Software\\JuxtapposeFREE\\";
         const string RegConnection = @"Software\JuxtapposeFREE\Connection\";
-        const string RegDSN = @"Software\JuxtapposeFREE\DSN\";
+        const string RegDSN = @"Software\JuxtapposeFREE\DSN";
         const string RegFavorite = @"Software\JuxtapposeFREE\Favorite\";
         const string RegMasterFavorite = @"HKEY_CURRENT_USER\Software\JuxtapposeFREE\Favorite\";
         const string RegCryptography = @"SOFTWARE\Microsoft\Cryptography\";
-        const string RegSettings = @"Software\JuxtapposeFREE\Settings\";
+        const string RegSettings = @"Software\JuxtapposeFREE\Settings";
         const string RegMasterSettings = @"HKEY_CURRENT_USER\Software\JuxtapposeFREE\Settings\";
 
         string _CnnName;
