@@ -4,7 +4,7 @@ using Xunit;
 namespace JuxtapposeFREE.Tests
 {
     // Runs against the servers that stubs/setup starts: PostgreSQL (also for Redshift and, through the Oracle
-    // stand-in, Oracle), MariaDB for MySQL, the DSN JuxDemo.
+    // stand-in, Oracle), MariaDB for MySQL, the DSN JuxDemo, and stubs/tds.py for SQL Server on port 11433.
     public class DatabaseTests
     {
         private readonly DAL dal = new DAL();
@@ -35,22 +35,34 @@ namespace JuxtapposeFREE.Tests
             Assert.Matches("password authentication failed|Access denied", message);
         }
 
-        [Theory]
-        [InlineData("ODBC", "PostgreSQL Unicode(x64)")]
-        [InlineData("", "2")]
-        public void GetsRowsThroughSavedConnection(string driverType, string engine)
+        [Fact]
+        public void TestsSqlServerConnectionAndFailsOnClosedPort()
         {
-            Save("xunit-db", driverType, engine);
-            var table = dal.GetData("select n, n * 10 as m from generate_series(1, 3) n order by n", "xunit-db", false, ref message);
+            Assert.True(dal.TestConnection(0, "127.0.0.1", "jux", false, "sa", "pw", "11433", "", "", out message), message);
+            Assert.False(dal.TestConnection(0, "127.0.0.1", "jux", false, "sa", "pw", "1", "", "", out message));
+            Assert.NotEqual("", message);
+        }
+
+        [Theory]
+        [InlineData("ODBC", "PostgreSQL Unicode(x64)", "5432")]
+        [InlineData("", "2", "5432")]
+        [InlineData("", "1", "11433")]
+        public void GetsRowsThroughSavedConnection(string driverType, string engine, string port)
+        {
+            Save("xunit-db", driverType, engine, port);
+            var table = dal.GetData("with recursive s(n) as (select 1 union all select n + 1 from s where n < 3) select n, n * 10 as m from s order by n",
+                "xunit-db", false, ref message);
             registry.deleteConnection("xunit-db");
             Assert.Equal(3, table.Rows.Count);
             Assert.Equal("30", table.Rows[2]["m"].ToString());
         }
 
-        [Fact]
-        public void BadQueryGivesNullAndMessage()
+        [Theory]
+        [InlineData("ODBC", "PostgreSQL Unicode(x64)", "5432")]
+        [InlineData("", "1", "11433")]
+        public void BadQueryGivesNullAndServerMessage(string driverType, string engine, string port)
         {
-            Save("xunit-bad", "ODBC", "PostgreSQL Unicode(x64)");
+            Save("xunit-bad", driverType, engine, port);
             Assert.Null(dal.GetData("select * from no_such_table", "xunit-bad", false, ref message));
             registry.deleteConnection("xunit-bad");
             Assert.Contains("no_such_table", message);
@@ -73,14 +85,14 @@ namespace JuxtapposeFREE.Tests
             Assert.DoesNotContain("JuxDemo", registry.DSNList_InUse());
         }
 
-        private void Save(string name, string driverType, string engine)
+        private void Save(string name, string driverType, string engine, string port)
         {
-            registry.SaveCnnSetting(name, JuxWinReg.CnnSettings.server, "localhost");
+            registry.SaveCnnSetting(name, JuxWinReg.CnnSettings.server, "127.0.0.1");
             registry.SaveCnnSetting(name, JuxWinReg.CnnSettings.initialCatalog, "jux");
             registry.SaveCnnSetting(name, JuxWinReg.CnnSettings.engine, engine);
             registry.SaveCnnSetting(name, JuxWinReg.CnnSettings.usr, "jux");
             registry.SaveCnnSetting(name, JuxWinReg.CnnSettings.pass, new JxtEncryption().EncryptString("jux", ""));
-            registry.SaveCnnSetting(name, JuxWinReg.CnnSettings.port, "5432");
+            registry.SaveCnnSetting(name, JuxWinReg.CnnSettings.port, port);
             registry.SaveCnnSetting(name, JuxWinReg.CnnSettings.DriverType, driverType);
         }
     }
