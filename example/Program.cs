@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 
 namespace JuxtapposeFREE.Example
@@ -13,7 +14,8 @@ namespace JuxtapposeFREE.Example
             JuxWinReg registry = new JuxWinReg();
             string message = "";
 
-            Console.WriteLine("Connection types: " + string.Join(", ", dal.ConnectionList()));
+            List<string> types = dal.ConnectionList();
+            Console.WriteLine("Connection types: " + string.Join(", ", types));
 
             string engine = "PostgreSQL Unicode(x64)";
             registry.SaveCnnSetting("demo-postgres", JuxWinReg.CnnSettings.DriverType, "ODBC");
@@ -24,7 +26,7 @@ namespace JuxtapposeFREE.Example
             registry.SaveCnnSetting("demo-postgres", JuxWinReg.CnnSettings.usr, "jux");
             registry.SaveCnnSetting("demo-postgres", JuxWinReg.CnnSettings.pass, new JxtEncryption().EncryptString("jux", ""));
 
-            bool connected = dal.TestConnection(dal.ConnectionList().IndexOf(engine), "localhost", "jux", false, "jux", "jux", "5432", engine, "", out message);
+            bool connected = dal.TestConnection(types.IndexOf(engine), "localhost", "jux", false, "jux", "jux", "5432", engine, "", out message);
             Console.WriteLine("Test connection: " + (connected ? "OK" : message));
 
             Print("PostgreSQL", dal.GetData("select n, md5(n::text) as hash from generate_series(1, 3) n", "demo-postgres", false, ref message), message);

@@ -38,7 +38,7 @@ namespace Oracle.ManagedDataAccess.Client
             string[] hostPort = oracle.DataSource.Split(':');
             OdbcConnectionStringBuilder odbc = new OdbcConnectionStringBuilder { Driver = "PostgreSQL Unicode" };
             odbc["Servername"] = hostPort[0];
-            odbc["Port"] = hostPort.Length > 1 ? hostPort[1] : "";
+            odbc["Port"] = hostPort[1];
             odbc["UID"] = oracle.UserID;
             odbc["PWD"] = oracle.Password;
             Odbc.ConnectionString = odbc.ConnectionString;
