@@ -366,7 +366,7 @@ namespace JuxtapposeFREE
 
         public string getDefaultFavorite()
         {
-            return Registry.GetValue(RegMasterFavorite, "DefauiltFavorite", "").ToString();
+            return (Registry.GetValue(RegMasterFavorite, "DefauiltFavorite", "") ?? "").ToString();
         }
 
         public void SaveFavorite(string FavoriteName, string CnnA, string QueryA, string CnnB, string QueryB, string Keys, string Ignore, bool isDefault, string SheetName_A, string SheetName_B, bool isDSN_A, bool isDSN_B)
