@@ -37,7 +37,7 @@ namespace JuxtapposeFREE
             errorMessage = "";
             downloadURL = "";
             System.Version onlineVersion = null;
-            string xmlURL = "http://updates.example/JxtStable.xml";
+            string xmlURL = "https://updates.example/JxtStable.xml";
 
             XmlTextReader xmlReader = null;
             try
