@@ -27,11 +27,11 @@ class Proxy(http.server.BaseHTTPRequestHandler):
             return self.send_error(403, "licence server refused")
         self.send_response(200, "Connection established")
         self.end_headers()
-        tls = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
-        tls.load_cert_chain(sys.argv[3], sys.argv[4])
-        Proxy(tls.wrap_socket(self.connection, server_side=True), self.client_address, self.server)
+        Proxy(self.tls.wrap_socket(self.connection, server_side=True), self.client_address, self.server)
         self.close_connection = True
 
 
 if __name__ == "__main__":
+    Proxy.tls = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+    Proxy.tls.load_cert_chain(sys.argv[3], sys.argv[4])
     http.server.ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1])), Proxy).serve_forever()
