@@ -238,7 +238,7 @@ namespace JuxtapposeFREE
             if (hKey == null) { return ret; }
             foreach (string val in hKey.GetSubKeyNames())
             {
-                ret.Add(val.ToString());
+                ret.Add(val);
             }
             return ret;
         }
@@ -269,7 +269,7 @@ namespace JuxtapposeFREE
             }
             foreach (string val in hKey.GetValueNames())
             {
-                ret.Add(val.ToString());
+                ret.Add(val);
             }
             return ret;
         }
@@ -330,7 +330,7 @@ namespace JuxtapposeFREE
             }
             foreach (string val in hKey.GetSubKeyNames())
             {
-                ret.Add(val.ToString());
+                ret.Add(val);
             }
             return ret;
         }
@@ -348,8 +348,7 @@ namespace JuxtapposeFREE
                                 ref bool out_DSN_A,
                                 ref bool out_DSN_B)
         { 
-            string def = "";
-            def = Registry.GetValue(RegMasterFavorite, "DefauiltFavorite", "").ToString();
+            string def = Registry.GetValue(RegMasterFavorite, "DefauiltFavorite", "").ToString();
             RegistryKey hKey = Registry.CurrentUser.OpenSubKey(RegFavorite + FavoriteName);
             out_CnnA = hKey.GetValue("CnnA", "").ToString();
             out_CnnB = hKey.GetValue("CnnB", "").ToString();
@@ -359,9 +358,9 @@ namespace JuxtapposeFREE
             out_Ignore = hKey.GetValue("IgnoreLst", "").ToString();
             out_SheetA = hKey.GetValue("SheetName_A", "").ToString();
             out_SheetB = hKey.GetValue("SheetName_B", "").ToString();
-            out_DSN_A = (hKey.GetValue("isDSN_A", "").ToString() == "Y" ? true : false);
-            out_DSN_B = (hKey.GetValue("isDSN_B", "").ToString() == "Y" ? true : false);
-            out_Default = (def == FavoriteName ? true : false);
+            out_DSN_A = (hKey.GetValue("isDSN_A", "").ToString() == "Y");
+            out_DSN_B = (hKey.GetValue("isDSN_B", "").ToString() == "Y");
+            out_Default = (def == FavoriteName);
         }
 
         public string getDefaultFavorite()
@@ -413,9 +412,9 @@ namespace JuxtapposeFREE
         {
             try
             {
-                using (RegistryKey IParmKey = Registry.CurrentUser.OpenSubKey(RegSettings))
+                using (RegistryKey hKey = Registry.CurrentUser.OpenSubKey(RegSettings))
                 {
-                    return IParmKey.GetValue(Enum.GetName(typeof(ConfigSettings), SettingName),"").ToString();
+                    return hKey.GetValue(Enum.GetName(typeof(ConfigSettings), SettingName),"").ToString();
                 }
             }
             catch
