@@ -49,7 +49,7 @@ namespace JuxtapposeFREE
                         break;
                 }
                 
-                if ((regKeyName.Contains("MySQL ODBC 8") && regKeyName.Contains("Driver")))
+                if (regKeyName.Contains("MySQL ODBC 8") && regKeyName.Contains("Driver"))
                 {
                     DriversList.Add(regKeyName);
                 }
@@ -181,7 +181,7 @@ namespace JuxtapposeFREE
 
             SqlConnection myConnection = new SqlConnection();
             SqlConnectionStringBuilder sb = new SqlConnectionStringBuilder();
-            SqlDataAdapter myCommand;
+            SqlDataAdapter myAdapter;
             DataTable myDataTable = new DataTable();
 
             try
@@ -198,12 +198,12 @@ namespace JuxtapposeFREE
                     sb.Password = USRPass;
                 }
             
-                myCommand = new SqlDataAdapter(strQuery, sb.ConnectionString);
+                myAdapter = new SqlDataAdapter(strQuery, sb.ConnectionString);
             
-                if (QueryTimeOut > 0) { myCommand.SelectCommand.CommandTimeout = QueryTimeOut; }
+                if (QueryTimeOut > 0) { myAdapter.SelectCommand.CommandTimeout = QueryTimeOut; }
                 myConnection.ConnectionString = sb.ConnectionString;
                 myConnection.Open();
-                myCommand.Fill(myDataTable);
+                myAdapter.Fill(myDataTable);
                 myConnection.Close();
             
             }
@@ -282,7 +282,7 @@ namespace JuxtapposeFREE
             
         {
 
-            OracleDataAdapter myCommand;
+            OracleDataAdapter myAdapter;
             DataTable myDataTable = new DataTable();
 
             OracleConnection oraCN = new OracleConnection();
@@ -305,10 +305,10 @@ namespace JuxtapposeFREE
 
             try
             {
-                myCommand = new OracleDataAdapter(strQuery, oraCN);
-                if (QueryTimeOut > 0) { myCommand.SelectCommand.CommandTimeout = QueryTimeOut; }
+                myAdapter = new OracleDataAdapter(strQuery, oraCN);
+                if (QueryTimeOut > 0) { myAdapter.SelectCommand.CommandTimeout = QueryTimeOut; }
                 oraCN.Open();
-                myCommand.Fill(myDataTable);
+                myAdapter.Fill(myDataTable);
                 oraCN.Close();
             }
             catch (Exception e)
@@ -525,7 +525,7 @@ namespace JuxtapposeFREE
                                               , ref string errMessage)
         {
 
-            OdbcDataAdapter myCommand;
+            OdbcDataAdapter myAdapter;
             DataSet ds = new DataSet();
             DataTable myDataTable = new DataTable();
 
@@ -593,10 +593,10 @@ namespace JuxtapposeFREE
         try
             {
             
-                myCommand = new OdbcDataAdapter(strQuery, sConnectionString);
-                if (QueryTimeOut > 0) { myCommand.SelectCommand.CommandTimeout = QueryTimeOut; }
+                myAdapter = new OdbcDataAdapter(strQuery, sConnectionString);
+                if (QueryTimeOut > 0) { myAdapter.SelectCommand.CommandTimeout = QueryTimeOut; }
                 jxtODBC.Open();
-                myCommand.Fill(ds);
+                myAdapter.Fill(ds);
                 jxtODBC.Close();
             }
             catch (Exception e)
@@ -618,13 +618,13 @@ namespace JuxtapposeFREE
            DataTable ExcelToReturn_DT = new DataTable();
            FileStream oFileStream;
            IExcelDataReader ReadingExcel;
-           ExcelDataSetConfiguration ExcelConfiguration = new ExcelDataSetConfiguration();
+           ExcelDataSetConfiguration ExcelConfiguration;
 
             jxtErrorMessage = "";
 
             try
             {
-                System.IO.FileInfo fileToCheck = new System.IO.FileInfo(FileName);
+                FileInfo fileToCheck = new FileInfo(FileName);
                 if(fileToCheck.Length > 5200000)
                 {
                     jxtErrorMessage = "size";
