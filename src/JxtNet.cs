@@ -36,7 +36,7 @@ namespace JuxtapposeFREE
         {
             errorMessage = "";
             downloadURL = "";
-            System.Version onlineVersion = null;
+            Version onlineVersion = null;
             string xmlURL = "https://updates.example/JxtStable.xml";
 
             XmlTextReader xmlReader = null;
@@ -48,17 +48,17 @@ namespace JuxtapposeFREE
                 string elementName = "";
 
                 //loop through xml
-                if ((xmlReader.NodeType == XmlNodeType.Element))
+                if (xmlReader.NodeType == XmlNodeType.Element)
                 {
                     while (xmlReader.Read())
                     {
-                        if ((xmlReader.NodeType == XmlNodeType.Element))
+                        if (xmlReader.NodeType == XmlNodeType.Element)
                         {
                             elementName = xmlReader.Name;
                         }
                         else
                         {
-                            if ((xmlReader.NodeType == XmlNodeType.Text) && xmlReader.HasValue)
+                            if (xmlReader.NodeType == XmlNodeType.Text && xmlReader.HasValue)
                             {
                                 switch (elementName)
                                 {
